@@ -1,0 +1,79 @@
+using System;
+namespace BrileRex.Console {
+	public class ConsoleProgressBar {
+		private int _Top = 0;
+		private int _Width = System.Console.WindowWidth;
+		private long _MaxValue = 100;
+		private long _Value = 0;
+		private string _Text;
+		private char _FillChar = '#';
+		public int Top {
+			get {
+				return this._Top;
+			}
+			set {
+				this._Top = value;
+			}
+		}
+		public int Width {
+			get {
+				return this._Width;
+			}
+			set {
+				this._Width = value;
+			}
+		}
+		public long MaxValue {
+			get {
+				return this._MaxValue;
+			}
+			set {
+				this._MaxValue = value;
+			}
+		}
+		public long Value {
+			get {
+				return this._Value;
+			}
+			set {
+				this._Value = value;
+			}
+		}
+		public string Text {
+			get {
+				return this._Text;
+			}
+			set {
+				this._Text = value;
+			}
+		}
+		public char FillChar {
+			get {
+				return this._FillChar;
+			}
+			set {
+				this._FillChar = value;
+			}
+		}
+		public void Render() {
+			int num = (int)((double)this._Value / (double)this._MaxValue * 100.0);
+			if(num < 0) {
+				num = 0;
+			}
+			int cursorTop = System.Console.CursorTop;
+			int cursorLeft = System.Console.CursorLeft;
+			System.Console.SetCursorPosition(0, this._Top);
+			System.Console.Write(this._Text + " [");
+			int num2 = System.Console.BufferWidth - this._Text.Length - 2 - 2 - 4;
+			for(int i = 0; i < num2; i++) {
+				if((double)i / (double)num2 < (double)this._Value / (double)this._MaxValue) {
+					System.Console.Write(this._FillChar);
+				} else {
+					System.Console.Write(' ');
+				}
+			}
+			System.Console.Write("] " + num.ToString().PadLeft(3, ' ') + "%");
+			System.Console.SetCursorPosition(cursorLeft, cursorTop);
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace BrileRex.Hash
+{
+    public enum ProgressStatus
+    {
+        Starting,
+        Working,
+        Completed,
+        Failed,
+        NotFound
+    }
+}

@@ -1,0 +1,9 @@
+namespace BrileRex.Net
+{
+    public enum DynDnsBackMX
+    {
+        Yes,
+        No,
+        NoChg
+    }
+}

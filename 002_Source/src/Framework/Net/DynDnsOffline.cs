@@ -1,0 +1,8 @@
+namespace BrileRex.Net
+{
+    public enum DynDnsOffline
+    {
+        Yes,
+        No
+    }
+}

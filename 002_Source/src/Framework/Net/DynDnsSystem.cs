@@ -1,0 +1,9 @@
+namespace BrileRex.Net
+{
+    public enum DynDnsSystem
+    {
+        DynDns,
+        StatDns,
+        Custom
+    }
+}

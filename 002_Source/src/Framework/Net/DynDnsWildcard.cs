@@ -1,0 +1,9 @@
+namespace BrileRex.Net
+{
+    public enum DynDnsWildcard
+    {
+        On,
+        Off,
+        NoChg
+    }
+}

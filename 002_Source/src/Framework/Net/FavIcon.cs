@@ -1,0 +1,38 @@
+using System;
+using System.Drawing;
+using System.Net;
+
+namespace BrileRex.Net
+{
+    public class FavIcon
+    {
+        public FavIcon()
+        {
+        }
+
+        public Image FetchIconAsImage(Uri Site)
+        {
+            Image icon = FetchIcon(Site);
+            return icon;
+        }
+
+        public Bitmap FetchIcon(Uri Site)
+        {
+            string RootDomain = Site.AbsoluteUri.Substring(0, Site.AbsoluteUri.Length - Site.LocalPath.Length);
+            Uri url = new Uri(RootDomain + "/" + "favicon.ico");
+            WebClient client = new WebClient();
+            byte[] buffer;
+            try
+            {
+                buffer = client.DownloadData(url);
+            }
+            catch (WebException)
+            {
+                return new Bitmap(1, 1);
+            }
+            System.IO.MemoryStream ms = new System.IO.MemoryStream(buffer);
+            Icon icon = new Icon(ms);
+            return icon.ToBitmap();
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace BrileRex.Net.GameQuery
+{
+    public delegate void MasterServerReplyHandler(object sender, MasterServerReplyEventArgs e);
+}

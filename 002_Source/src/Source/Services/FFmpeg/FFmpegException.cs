@@ -1,0 +1,8 @@
+using System;
+namespace BrileRex.FFmpeg
+{
+    public class FFmpegException : Exception
+    {
+        public FFmpegException(string Message) : base(Message) { }
+    }
+}
