@@ -1,5 +1,6 @@
 using System;
 using FirebirdSql.Data.FirebirdClient;
+using FirebirdSql.Data.Isql;
 using System.Data;
 using System.IO;
 
@@ -24,8 +25,21 @@ namespace BrileRex.Applications.BeaverSFV
 
         private static bool CreateDatabase()
         {
-            if (!File.Exists("BeaverSFV.fdb"))
-                return false;
+            string database = new FbConnectionStringBuilder(_connectionString).Database;
+            if (!File.Exists(database))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(database));
+                FbConnection.CreateDatabase(_connectionString);
+                using (FbConnection cn = new FbConnection(_connectionString))
+                {
+                    cn.Open();
+                    FbScript script = new FbScript(File.ReadAllText("BeaverSFV.sql"));
+                    script.Parse();
+                    FbBatchExecution batch = new FbBatchExecution(cn);
+                    batch.AppendSqlStatements(script);
+                    batch.Execute();
+                }
+            }
             return true;
         }
 

@@ -145,7 +145,7 @@ namespace BrileRex.Applications.BeaverSFV
         {
             
             Console.CancelKeyPress += new ConsoleCancelEventHandler(CancelHandler);
-            Environment.CurrentDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6);
+            Environment.CurrentDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
             Console.ForegroundColor = ConsoleColor.DarkGreen;
             Console.WriteLine("BrileRex BeaverSFV " + Version);
@@ -279,6 +279,7 @@ namespace BrileRex.Applications.BeaverSFV
 
             if (isRoot)
             {
+                SetFileStats(Reporter.ErrorCount, Reporter.FileCount);
                 Console.SetCursorPosition(0, 21);
                 if (Reporter.ErrorCount > 0)
                 {
@@ -323,6 +324,7 @@ namespace BrileRex.Applications.BeaverSFV
                 }
             }
 
+            SetFileStats(Reporter.ErrorCount, Reporter.FileCount);
             Console.SetCursorPosition(0, 21);
             if (Reporter.ErrorCount > 0)
             {
@@ -348,25 +350,24 @@ namespace BrileRex.Applications.BeaverSFV
 
         private void sfv_FileProgress(object sender, FileProgressEventArgs e)
         {
-            if (e.Status == ProgressStatus.Hashing)
+            if (e.Status == ProgressStatus.Working)
             {
                 SetCurrentFile(e.File.Name, e.Size);
                 SetSpeedStats(e.HashSpeed);
                 SetCurrentFileProgress(e.HashedBytes, e.Size);
             }
-            else if (e.Status == ProgressStatus.CouldNotHash)
+            else if (e.Status == ProgressStatus.Failed)
             {
-                Reporter.WriteLog(e.File.FullName, "", Reporter.ErrorType.ChecksumFailed);
+                Reporter.WriteLog(e.File.FullName, "", Reporter.ErrorType.BadChecksum);
                 SetLastFileStatus(0);
-                Reporter.ErrorCount++;
             }
-            else if (e.Status == ProgressStatus.FileMissing)
+            else if (e.Status == ProgressStatus.NotFound)
             {
                 Reporter.WriteLog(e.File.FullName, "", Reporter.ErrorType.FileMissing);
                 SetLastFileStatus(0);
                 Reporter.ErrorCount++;
             }
-            else if (e.Status == ProgressStatus.ProgressCompleted)
+            else if (e.Status == ProgressStatus.Completed)
             {
                 SetLastFileStatus(1);
             }

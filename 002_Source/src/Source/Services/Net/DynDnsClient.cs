@@ -15,7 +15,7 @@ namespace BrileRex.Net
 
         #region Protected
         private bool _Locked = false;
-        private DynDnsSystem _System = DynDnsSystem.Dyndns;
+        private DynDnsSystem _System = DynDnsSystem.DynDns;
         #endregion
         #region Privates
         private IPAddress _LastUpdatedIP = IPAddress.Any;

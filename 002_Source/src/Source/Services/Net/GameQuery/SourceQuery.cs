@@ -20,6 +20,12 @@ namespace BrileRex.Net.GameQuery
         }
     }
 
+    public struct Rule
+    {
+        public string Name { get; internal set; }
+        public string Value { get; internal set; }
+    }
+
     public class SourceQuery
     {
         public static byte[] A2A_PING = { 0xFF, 0xFF, 0xFF, 0xFF, 0x69 };

@@ -1,0 +1,13 @@
+#!/usr/bin/env bash
+# Installs what the project needs to build, run and test on Debian:
+# Mono (runs the net48 program and tests), Firebird 3 embedded (CheckDB) and ffmpeg.
+set -euo pipefail
+export DEBIAN_FRONTEND=noninteractive
+apt-get update
+apt-get install -y --no-install-recommends mono-complete firebird3.0-server-core libfbclient2 ffmpeg
+
+# FirebirdClient opens ServerType=1 (embedded) through a library named fbembed;
+# Firebird 3's embedded engine is libfbclient.so.2 with its Engine12 plugin.
+fbclient=$(ldconfig -p | awk '/libfbclient\.so\.2 /{print $NF; exit}')
+ln -sf "$fbclient" "$(dirname "$fbclient")/libfbembed.so"
+ldconfig
