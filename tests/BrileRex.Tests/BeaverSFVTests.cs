@@ -30,6 +30,7 @@ namespace BrileRex.Tests
             Assert.Equal("4", Last(screen, "File  count: "));
             Assert.Equal("2", Last(screen, "Error count: "));
             Assert.Contains("Finished but with errors", screen);
+            Assert.Matches(@"Progress \(file 3 of 3\):  \[#+\] 100%", screen);
             Assert.Contains(Path.Combine(folder, "sub", "bad.bin") + " has a bad checksum", screen);
             Assert.Contains(Path.Combine(folder, "sub", "missing.bin") + " is missing", screen);
         }
