@@ -18,6 +18,7 @@ namespace BrileRex.Tests
     {
         static readonly string StandIns = Environment.GetEnvironmentVariable("STANDINS");
         const string WebSite = "http://127.0.0.1:8080/";
+        static readonly Random Random = new Random();
 
         static DynDnsClient NewDynDnsClient(string password, string host)
         {
@@ -27,7 +28,7 @@ namespace BrileRex.Tests
             client.Username = account[0];
             client.Password = password ?? account[1];
             client.Hostname = host ?? account[2];
-            client.NewIP = new IPAddress(new byte[] { 127, 1, (byte)new Random().Next(256), (byte)new Random().Next(1, 255) });
+            client.NewIP = new IPAddress(new byte[] { 127, 1, (byte)Random.Next(256), (byte)Random.Next(1, 255) });
             return client;
         }
 
@@ -81,8 +82,8 @@ namespace BrileRex.Tests
             string id = Guid.NewGuid().ToString("N").Substring(0, 11);
             byte[] mp4 = new byte[300000];
             byte[] flv = new byte[200000];
-            new Random().NextBytes(mp4);
-            new Random().NextBytes(flv);
+            Random.NextBytes(mp4);
+            Random.NextBytes(flv);
             File.WriteAllBytes(Path.Combine(StandIns, "videos", id + ".mp4"), mp4);
             File.WriteAllBytes(Path.Combine(StandIns, "videos", id + ".flv"), flv);
             File.WriteAllText(Path.Combine(StandIns, "videos", id + ".txt"), "Beavers / dams " + id);
@@ -128,7 +129,7 @@ namespace BrileRex.Tests
             string data = Path.Combine(folder, Guid.NewGuid().ToString("N") + ".bin");
             File.WriteAllText(text, "Beavers build dams.\r\n");
             byte[] bytes = new byte[5000];
-            new Random().NextBytes(bytes);
+            Random.NextBytes(bytes);
             File.WriteAllBytes(data, bytes);
             Dictionary<string, string> files = new Dictionary<string, string>();
             files.Add("notes", text);
