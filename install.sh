@@ -10,6 +10,6 @@ apt-get install -y --no-install-recommends mono-complete firebird3.0-server-core
 
 # FirebirdClient opens ServerType=1 (embedded) through a library named fbembed;
 # Firebird 3's embedded engine is libfbclient.so.2 with its Engine12 plugin.
-fbclient=$(ldconfig -p | awk '/libfbclient\.so\.2 /{print $NF; exit}')
+fbclient=$(ldconfig -p | awk '/libfbclient\.so\.2 /{found=$NF} END{print found}')
 ln -sf "$fbclient" "$(dirname "$fbclient")/libfbembed.so"
 ldconfig
