@@ -70,7 +70,7 @@ namespace StandIns
                 case 0x57:
                     byte[] challenge = new byte[4];
                     this._random.NextBytes(challenge);
-                    lock (this._challenges) { this._challenges[caller.ToString()] = challenge; }
+                    this._challenges[caller.ToString()] = challenge;
                     writer.Write((byte)'A');
                     writer.Write(challenge);
                     break;
@@ -115,11 +115,8 @@ namespace StandIns
         private bool HasChallenge(byte[] request, IPEndPoint caller)
         {
             byte[] challenge;
-            lock (this._challenges)
-            {
-                if (!this._challenges.TryGetValue(caller.ToString(), out challenge))
-                    return false;
-            }
+            if (!this._challenges.TryGetValue(caller.ToString(), out challenge))
+                return false;
             return request.Length == 9 && BitConverter.ToInt32(request, 5) == BitConverter.ToInt32(challenge, 0);
         }
 
