@@ -8,6 +8,8 @@ using Xunit;
 
 namespace BrileRex.Tests
 {
+    // one collection: UtilsTests writes the registry key that uploads read
+    [Collection("Registry")]
     public class UtilsTests
     {
         [Fact]

@@ -14,6 +14,8 @@ namespace BrileRex.Tests
     /// <summary>
     /// Against the stand-ins that stubs/run-with-stand-ins.sh starts.
     /// </summary>
+    // one collection: UtilsTests writes the registry key that uploads read
+    [Collection("Registry")]
     public class WebTests
     {
         static readonly string StandIns = Environment.GetEnvironmentVariable("STANDINS");
