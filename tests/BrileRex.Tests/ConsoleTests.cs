@@ -6,8 +6,8 @@ namespace BrileRex.Tests
     public class ConsoleTests
     {
         /// <summary>
-        /// BrileRex.Console's own progress bar (BrileRex.ConsoleControls' is seen on BeaverSFV's screen);
-        /// the test host's console has no width, so the bar itself is empty.
+        /// BrileRex.Console's own progress bar (BrileRex.ConsoleControls' is seen on BeaverSFV's screen),
+        /// as wide as its Width.
         /// </summary>
         [Fact]
         public void ProgressBarDrawsTextAndPercent()
@@ -19,10 +19,11 @@ namespace BrileRex.Tests
             bar.Text = "Copying:";
             bar.Value = 3;
             bar.MaxValue = 4;
+            bar.Width = 60;
             bar.Render();
             System.Console.SetOut(stdout);
 
-            Assert.Equal("Copying: []  75%", screen.ToString());
+            Assert.Equal("Copying: [" + new string('#', 33) + new string(' ', 11) + "]  75%", screen.ToString());
         }
     }
 }

@@ -34,13 +34,17 @@ namespace BrileRex.Tests
             Assert.True(query.Secure);
             Assert.Equal("1.0.0.34", query.GameVersion);
 
-            Assert.True(query.Retrieve(GameServer, SourceQuery.A2S_SERVERQUERY_GETCHALLENGE));
-            Assert.True(query.Retrieve(GameServer, SourceQuery.A2S_PLAYER));
-            Assert.Equal(new[] { "Beaver 12 00:05:00", "Rex 3 00:02:05" },
-                new List<Player>(query.Players).ConvertAll(p => p.Name + " " + p.Kills + " " + p.Time).ToArray());
-            Assert.True(query.Retrieve(GameServer, SourceQuery.A2S_RULES));
-            Assert.Equal(new[] { "mp_timelimit=30", "sv_gravity=800", "sv_password=" },
-                new List<Rule>(query.Rules).ConvertAll(r => r.Name + "=" + r.Value).ToArray());
+            // a second round replaces the lists
+            for (int round = 0; round < 2; round++)
+            {
+                Assert.True(query.Retrieve(GameServer, SourceQuery.A2S_SERVERQUERY_GETCHALLENGE));
+                Assert.True(query.Retrieve(GameServer, SourceQuery.A2S_PLAYER));
+                Assert.Equal(new[] { "Beaver 12 00:05:00", "Rex 3 00:02:05" },
+                    new List<Player>(query.Players).ConvertAll(p => p.Name + " " + p.Kills + " " + p.Time).ToArray());
+                Assert.True(query.Retrieve(GameServer, SourceQuery.A2S_RULES));
+                Assert.Equal(new[] { "mp_timelimit=30", "sv_gravity=800", "sv_password=" },
+                    new List<Rule>(query.Rules).ConvertAll(r => r.Name + "=" + r.Value).ToArray());
+            }
             Assert.True(query.Retrieve(GameServer, SourceQuery.A2A_PING));
         }
 
@@ -63,8 +67,9 @@ namespace BrileRex.Tests
 
             query.Refresh();
 
-            Assert.Equal(MasterList, replies.GetRange(0, MasterList.Length).ToArray());
-            Assert.Equal(replies.Count, query.ServerCount);
+            // the end marker 0.0.0.0:0 is no server
+            Assert.Equal(MasterList, replies.ToArray());
+            Assert.Equal(MasterList.Length, query.ServerCount);
         }
 
         [Fact]

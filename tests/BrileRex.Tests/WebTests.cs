@@ -60,6 +60,12 @@ namespace BrileRex.Tests
             Assert.Equal(DynDnsStatusCode.NoHost, client.Commit(false));
             Assert.True(client.Locked);
 
+            // the account's host is a dyndns host, not a statdns one
+            client = NewDynDnsClient(null, null);
+            client.System = DynDnsSystem.StatDns;
+            Assert.Equal(DynDnsStatusCode.NoHost, client.Commit(false));
+            Assert.True(client.Locked);
+
             client = NewDynDnsClient(null, null);
             client.ServiceUrl = "";
             Assert.Throws<ArgumentNullException>(() => client.Commit(false));
@@ -70,7 +76,7 @@ namespace BrileRex.Tests
         {
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "favicon.ico"), Path.Combine(StandIns, "web", "favicon.ico"), true);
 
-            Bitmap icon = new FavIcon().FetchIcon(new Uri(WebSite + "some/page.html"));
+            Bitmap icon = new FavIcon().FetchIcon(new Uri(WebSite + "some/page.html?season=winter"));
 
             Assert.Equal(new Size(16, 16), icon.Size);
             Assert.Equal(Color.FromArgb(255, 255, 0, 0), icon.GetPixel(0, 0));

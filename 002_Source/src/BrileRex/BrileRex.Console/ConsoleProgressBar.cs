@@ -64,7 +64,7 @@ namespace BrileRex.Console {
 			int cursorLeft = System.Console.CursorLeft;
 			System.Console.SetCursorPosition(0, this._Top);
 			System.Console.Write(this._Text + " [");
-			int num2 = System.Console.BufferWidth - this._Text.Length - 2 - 2 - 4;
+			int num2 = this._Width - this._Text.Length - 2 - 2 - 4;
 			for(int i = 0; i < num2; i++) {
 				if((double)i / (double)num2 < (double)this._Value / (double)this._MaxValue) {
 					System.Console.Write(this._FillChar);

@@ -18,7 +18,7 @@ namespace BrileRex.Net
 
         public Bitmap FetchIcon(Uri Site)
         {
-            string RootDomain = Site.AbsoluteUri.Substring(0, Site.AbsoluteUri.Length - Site.LocalPath.Length);
+            string RootDomain = Site.GetLeftPart(UriPartial.Authority);
             Uri url = new Uri(RootDomain + "/" + "favicon.ico");
             WebClient client = new WebClient();
             byte[] buffer;

@@ -153,6 +153,7 @@ namespace BrileRex.Net
             ConstructedUrl += "mx=" + HttpUtility.UrlEncode(_MX.ToString()) + "&";
             ConstructedUrl += "backmx=" + HttpUtility.UrlEncode(_BackMX.ToString()) + "&";
             ConstructedUrl += "offline=" + HttpUtility.UrlEncode(_Offline.ToString()) + "&";           
+            ConstructedUrl += "system=" + HttpUtility.UrlEncode(_System.ToString().ToLower()) + "&";
             #endregion
             #region Send Request
             //Prepare the request

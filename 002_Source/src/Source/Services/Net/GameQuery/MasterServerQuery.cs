@@ -48,6 +48,7 @@ namespace BrileRex.Net.GameQuery
                 ushort port = stream.ReadUShort();
 
                 lastServerIP = ip0.ToString() + "." + ip1.ToString() + "." + ip2.ToString() + "." + ip3.ToString() + ":" + port.ToString();
+                if (lastServerIP == "0.0.0.0:0") { return; }
                 this.ServerCount++;
                 if (this.MasterServerReply != null) { this.MasterServerReply(this, new MasterServerReplyEventArgs(ip0.ToString() + "." + ip1.ToString() + "." + ip2.ToString() + "." + ip3.ToString(),port)); }
                 if (this.ServerCount >= this.ServerLimit) { return; }

@@ -268,6 +268,7 @@ namespace BrileRex.Net.GameQuery
 
                 if (header == 'D')
                 {
+                    _players.Clear();
                     byte count = stream.ReadByte();
 
                     for (byte i = 0; i < count; i++)
@@ -294,6 +295,7 @@ namespace BrileRex.Net.GameQuery
 
                 if (header == 'E')
                 {
+                    _rules.Clear();
                     byte count = stream.ReadByte();
                     stream.ReadByte();
 
