@@ -1,6 +1,7 @@
 // Stand-in Source game server (stubs/StandIns), UDP on 127.0.0.1, its values from the data file: answers
 // A2S_INFO, the challenge request, A2S_PLAYER and A2S_RULES (only with the challenge it gave that caller;
-// the rules in split packets) and A2A_PING, in the layout that SourceQuery reads.
+// the rules in split packets when they don't fit in one of its packet size) and A2A_PING, in the layout that
+// SourceQuery reads.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -18,10 +19,12 @@ namespace StandIns
         private Dictionary<string, byte[]> _challenges = new Dictionary<string, byte[]>();
         private Random _random = new Random();
         private UdpClient _socket;
+        private int _packetSize;
 
-        public GameServer(Dictionary<string, List<string>> data)
+        public GameServer(Dictionary<string, List<string>> data, int packetSize)
         {
             this._data = data;
+            this._packetSize = packetSize;
         }
 
         public void Start(int port)
@@ -100,6 +103,8 @@ namespace StandIns
                         WriteString(writer, rule.Substring(0, comma));
                         WriteString(writer, rule.Substring(comma + 1));
                     }
+                    if (reply.Length <= this._packetSize)
+                        break;
                     SendSplit(reply.ToArray(), caller);
                     return;
                 case 0x69:
@@ -125,7 +130,7 @@ namespace StandIns
         /// </summary>
         private void SendSplit(byte[] payload, IPEndPoint caller)
         {
-            const int size = 1200;
+            int size = this._packetSize;
             int total = (payload.Length + size - 1) / size;
             int id = this._random.Next();
             for (int number = 0; number < total; number++)

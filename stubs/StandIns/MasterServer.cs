@@ -1,6 +1,6 @@
 // Stand-in Source master server (stubs/StandIns), UDP on 127.0.0.1, reached as hl2master.steampowered.com
 // through stubs/hosts. To 0x31, region, "seed\0filter\0" it answers FF FF FF FF 66 0A and the next batch of
-// its list after the seed (4 address bytes, then the port as SourceMasterQuery reads it), the last batch
+// its list after the seed (4 address bytes, then the port in network order), the last batch
 // ending with 0.0.0.0:0.
 using System.Collections.Generic;
 using System.IO;
@@ -46,7 +46,7 @@ namespace StandIns
                     {
                         string[] parts = server.Split(':');
                         writer.Write(IPAddress.Parse(parts[0]).GetAddressBytes());
-                        writer.Write(ushort.Parse(parts[1]));
+                        writer.Write(IPAddress.HostToNetworkOrder((short)ushort.Parse(parts[1])));
                     }
                     socket.Send(reply.ToArray(), (int)reply.Length, caller);
                 }

@@ -26,7 +26,8 @@ namespace StandIns
             new WebServer(Path.Combine(folder, "web"), Path.Combine(folder, "uploads")).Start("http://127.0.0.1:8080/");
             new YouTubeServer(Path.Combine(folder, "videos")).Start("http://www.youtube.com:80/");
             IPService.Start(1201);
-            new GameServer(data).Start(27015);
+            new GameServer(data, 1248).Start(27015);
+            new GameServer(data, 40).Start(27016);
             new MasterServer(data["server"], int.Parse(data["batch"][0])).Start(27011);
 
             File.WriteAllText(Path.Combine(folder, "ready"), "");

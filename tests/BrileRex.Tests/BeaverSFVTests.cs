@@ -39,8 +39,10 @@ namespace BrileRex.Tests
         public void SingleSfvChecksThatFileAlone()
         {
             string folder = NewCheckFolder();
+            // relative to the folder the program is started in
+            string relative = Regex.Replace(Environment.CurrentDirectory.TrimEnd('/'), "/[^/]+", "../") + folder.Substring(1);
 
-            string screen = Run(null, Path.Combine(folder, "good.sfv"), HashTests.NewFolder(), "Waiting to exit", "a");
+            string screen = Run(null, Path.Combine(relative, "good.sfv"), HashTests.NewFolder(), "Waiting to exit", "a");
 
             Assert.Equal("1", Last(screen, "File  count: "));
             Assert.Equal("0", Last(screen, "Error count: "));
@@ -69,14 +71,14 @@ namespace BrileRex.Tests
         }
 
         /// <summary>
-        /// good.sfv (one good file) at the top, sub/bad.sfv with a good, a bad and a missing file.
+        /// good.sfv (one good file, braces in its name) at the top, sub/bad.sfv with a good, a bad and a missing file.
         /// </summary>
         static string NewCheckFolder()
         {
             string folder = HashTests.NewFolder();
             Directory.CreateDirectory(Path.Combine(folder, "sub"));
-            File.WriteAllText(Path.Combine(folder, "good.bin"), "123456789");
-            File.WriteAllText(Path.Combine(folder, "good.sfv"), "good.bin CBF43926\n");
+            File.WriteAllText(Path.Combine(folder, "{good}.bin"), "123456789");
+            File.WriteAllText(Path.Combine(folder, "good.sfv"), "{good}.bin CBF43926\n");
             File.WriteAllText(Path.Combine(folder, "sub", "ok.bin"), "123456789");
             File.WriteAllText(Path.Combine(folder, "sub", "bad.bin"), "12345678");
             File.WriteAllText(Path.Combine(folder, "sub", "bad.sfv"), "ok.bin CBF43926\nbad.bin CBF43926\nmissing.bin CBF43926\n");

@@ -21,9 +21,15 @@ namespace BrileRex.Tests
             bar.MaxValue = 4;
             bar.Width = 60;
             bar.Render();
+            // a bar whose Text was never set
+            BrileRex.Console.ConsoleProgressBar plain = new BrileRex.Console.ConsoleProgressBar();
+            plain.Width = 20;
+            plain.Render();
+            new BrileRex.ConsoleControls.ConsoleProgressBar().Render();
             System.Console.SetOut(stdout);
 
-            Assert.Equal("Copying: [" + new string('#', 33) + new string(' ', 11) + "]  75%", screen.ToString());
+            Assert.StartsWith("Copying: [" + new string('#', 33) + new string(' ', 11) + "]  75%" + " [" + new string(' ', 12) + "]   0%" + " [", screen.ToString());
+            Assert.EndsWith("]   0%", screen.ToString());
         }
     }
 }

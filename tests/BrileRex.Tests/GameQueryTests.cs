@@ -13,6 +13,7 @@ namespace BrileRex.Tests
     public class GameQueryTests
     {
         static readonly IPEndPoint GameServer = new IPEndPoint(IPAddress.Loopback, 27015);
+        static readonly IPEndPoint SplittingGameServer = new IPEndPoint(IPAddress.Loopback, 27016);
 
         [Fact]
         public void SourceQueryReadsInfoPlayersRulesAndPing()
@@ -34,14 +35,14 @@ namespace BrileRex.Tests
             Assert.True(query.Secure);
             Assert.Equal("1.0.0.34", query.GameVersion);
 
-            // a second round replaces the lists
-            for (int round = 0; round < 2; round++)
+            // a second round replaces the lists; the rules come in one packet, then split
+            foreach (IPEndPoint server in new IPEndPoint[] { GameServer, SplittingGameServer })
             {
-                Assert.True(query.Retrieve(GameServer, SourceQuery.A2S_SERVERQUERY_GETCHALLENGE));
-                Assert.True(query.Retrieve(GameServer, SourceQuery.A2S_PLAYER));
+                Assert.True(query.Retrieve(server, SourceQuery.A2S_SERVERQUERY_GETCHALLENGE));
+                Assert.True(query.Retrieve(server, SourceQuery.A2S_PLAYER));
                 Assert.Equal(new[] { "Beaver 12 00:05:00", "Rex 3 00:02:05" },
                     new List<Player>(query.Players).ConvertAll(p => p.Name + " " + p.Kills + " " + p.Time).ToArray());
-                Assert.True(query.Retrieve(GameServer, SourceQuery.A2S_RULES));
+                Assert.True(query.Retrieve(server, SourceQuery.A2S_RULES));
                 Assert.Equal(new[] { "mp_timelimit=30", "sv_gravity=800", "sv_password=" },
                     new List<Rule>(query.Rules).ConvertAll(r => r.Name + "=" + r.Value).ToArray());
             }
@@ -70,6 +71,12 @@ namespace BrileRex.Tests
             // the end marker 0.0.0.0:0 is no server
             Assert.Equal(MasterList, replies.ToArray());
             Assert.Equal(MasterList.Length, query.ServerCount);
+
+            // a second refresh starts at the top again
+            replies.Clear();
+            query.Refresh();
+            Assert.Equal(MasterList, replies.ToArray());
+            Assert.Equal(MasterList.Length, query.ServerCount);
         }
 
         [Fact]
@@ -81,8 +88,12 @@ namespace BrileRex.Tests
             query.MasterServerReply += delegate(object sender, MasterServerReplyEventArgs e) { replies.Add(e.Adress + ":" + e.Port); };
 
             query.Refresh();
+            query.Refresh();
 
-            Assert.Equal(new List<string>(MasterList).GetRange(0, 6), replies);
+            // each refresh has its own limit
+            List<string> six = new List<string>(MasterList).GetRange(0, 6);
+            Assert.Equal(six, replies.GetRange(0, 6));
+            Assert.Equal(six, replies.GetRange(6, replies.Count - 6));
             Assert.Equal(6, query.ServerCount);
         }
 

@@ -71,8 +71,10 @@ namespace BrileRex.Tests
             string folder = NewFolder();
             File.WriteAllText(Path.Combine(folder, "good file.bin"), "123456789");
             File.WriteAllText(Path.Combine(folder, "bad.bin"), "12345678");
+            File.WriteAllText(Path.Combine(folder, "odd.bin"), "12345678");
             string sfv = Path.Combine(folder, "check.sfv");
-            File.WriteAllText(sfv, "good file.bin CBF43926\nbad.bin CBF43926\nmissing.bin CBF43926\n");
+            // odd.bin's checksum is no number: it fails, and the files after it are still checked
+            File.WriteAllText(sfv, "good file.bin CBF43926\nodd.bin 9Z\nbad.bin CBF43926\nmissing.bin CBF43926\n");
             SFVFile file = new SFVFile(sfv);
             List<string> events = new List<string>();
             file.SFVProgress += delegate(object sender, SFVProgressEventArgs e) { events.Add(e.FileNo + "/" + e.FileCount + " " + e.File.Name); };
@@ -85,10 +87,11 @@ namespace BrileRex.Tests
             Assert.False(file.CheckFiles());
 
             Assert.Equal(new[] {
-                "1/3 good file.bin", ProgressStatus.Completed + " " + Path.Combine(folder, "good file.bin"),
-                "2/3 bad.bin", ProgressStatus.Failed + " " + Path.Combine(folder, "bad.bin"),
-                "3/3 missing.bin", ProgressStatus.NotFound + " " + Path.Combine(folder, "missing.bin") }, events.ToArray());
-            Assert.Equal(1, file.FailedFiles);
+                "1/4 good file.bin", ProgressStatus.Completed + " " + Path.Combine(folder, "good file.bin"),
+                "2/4 odd.bin", ProgressStatus.Failed + " " + Path.Combine(folder, "odd.bin"),
+                "3/4 bad.bin", ProgressStatus.Failed + " " + Path.Combine(folder, "bad.bin"),
+                "4/4 missing.bin", ProgressStatus.NotFound + " " + Path.Combine(folder, "missing.bin") }, events.ToArray());
+            Assert.Equal(2, file.FailedFiles);
         }
 
         [Fact]

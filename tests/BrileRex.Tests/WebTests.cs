@@ -38,6 +38,10 @@ namespace BrileRex.Tests
         public void DynDnsCommitUpdatesTheHost()
         {
             DynDnsClient client = NewDynDnsClient(null, null);
+            // a commit that reached no server leaves the address to be sent again
+            client.ServiceUrl = "http://127.0.0.1:8246/nic/update";
+            Assert.Throws<WebException>(() => client.Commit(false));
+            client.ServiceUrl = "http://127.0.0.1:8245/nic/update";
 
             Assert.Equal(DynDnsStatusCode.Good, client.Commit(false));
 
@@ -81,6 +85,9 @@ namespace BrileRex.Tests
             Assert.Equal(new Size(16, 16), icon.Size);
             Assert.Equal(Color.FromArgb(255, 255, 0, 0), icon.GetPixel(0, 0));
             Assert.Equal(Color.FromArgb(255, 0, 0, 255), icon.GetPixel(8, 8));
+            // a page where the icon should be is no icon
+            File.WriteAllText(Path.Combine(StandIns, "web", "favicon.ico"), "<html><body>Not here</body></html>");
+            Assert.Equal(new Size(1, 1), new FavIcon().FetchIcon(new Uri(WebSite)).Size);
             Assert.Equal(new Size(1, 1), new FavIcon().FetchIconAsImage(new Uri("http://www.youtube.com/watch?v=none")).Size);
         }
 
@@ -127,6 +134,18 @@ namespace BrileRex.Tests
             File.WriteAllText(Path.Combine(StandIns, "web", "noplayer.html"), "<html><meta name=\"title\" content=\"No player\"></html>");
             downloader.YouTubeUri = WebSite + "noplayer.html";
             Assert.Throws<WebException>(() => downloader.GetVideo());
+
+            // no .mp4 of this video: the failed download comes with the completed event
+            string id = Guid.NewGuid().ToString("N").Substring(0, 11);
+            File.WriteAllBytes(Path.Combine(StandIns, "videos", id + ".flv"), new byte[100]);
+            downloader.YouTubeUri = "http://www.youtube.com/watch?v=" + id;
+            downloader.SaveFolder = HashTests.NewFolder();
+            Exception error = null;
+            ManualResetEvent completed = new ManualResetEvent(false);
+            downloader.DownloadCompleted += delegate(object sender, System.ComponentModel.AsyncCompletedEventArgs e) { error = e.Error; completed.Set(); };
+            downloader.GetVideo();
+            Assert.True(completed.WaitOne(30000));
+            Assert.StartsWith("Failed to get high quality version", Assert.IsType<WebException>(error).Message);
         }
 
         [Fact]

@@ -55,7 +55,7 @@ namespace BrileRex.Applications.BeaverSFV
             Console.SetCursorPosition(0, 13);
             if (fileSize > 0)
             {
-                Console.WriteLine(fileName + " ({0:F} MiB)", fileSize / 1024.0 / 1024.0);
+                Console.WriteLine("{0} ({1:F} MiB)", fileName, fileSize / 1024.0 / 1024.0);
             }
             else
             {
@@ -145,6 +145,8 @@ namespace BrileRex.Applications.BeaverSFV
         {
             
             Console.CancelKeyPress += new ConsoleCancelEventHandler(CancelHandler);
+            if (args.Length == 1)
+                args[0] = Path.Combine(Environment.CurrentDirectory, args[0]);
             Environment.CurrentDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
             Console.ForegroundColor = ConsoleColor.DarkGreen;

@@ -5,7 +5,7 @@ namespace BrileRex.Console {
 		private int _Width = System.Console.WindowWidth;
 		private long _MaxValue = 100;
 		private long _Value = 0;
-		private string _Text;
+		private string _Text = "";
 		private char _FillChar = '#';
 		public int Top {
 			get {

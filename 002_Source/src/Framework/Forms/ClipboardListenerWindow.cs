@@ -11,6 +11,8 @@ namespace BrileRex.Forms
         public event OnClipboardChanged ClipboardChanged;
 
         private IntPtr _clipboardViewerNext;
+        // the next viewer is IntPtr.Zero when this window is the only one in the chain
+        private bool _registered;
 
         private enum Messages
         {
@@ -31,18 +33,20 @@ namespace BrileRex.Forms
 
         protected void RegisterEvents()
         {
-            if (_clipboardViewerNext == IntPtr.Zero)
+            if (!_registered)
             {
                 _clipboardViewerNext = SetClipboardViewer(this.Handle);
+                _registered = true;
             }
         }
 
         protected void UnregisterEvents()
         {
-            if (_clipboardViewerNext != IntPtr.Zero)
+            if (_registered)
             {
                 ChangeClipboardChain(this.Handle, _clipboardViewerNext);
                 _clipboardViewerNext = IntPtr.Zero;
+                _registered = false;
             }
         }
 
@@ -83,6 +87,7 @@ namespace BrileRex.Forms
         public void Dispose()
         {
             UnregisterEvents();
+            DestroyHandle();
         }
     }
 }

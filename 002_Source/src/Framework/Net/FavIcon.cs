@@ -31,7 +31,15 @@ namespace BrileRex.Net
                 return new Bitmap(1, 1);
             }
             System.IO.MemoryStream ms = new System.IO.MemoryStream(buffer);
-            Icon icon = new Icon(ms);
+            Icon icon;
+            try
+            {
+                icon = new Icon(ms);
+            }
+            catch (ArgumentException)
+            {
+                return new Bitmap(1, 1);
+            }
             return icon.ToBitmap();
         }
     }

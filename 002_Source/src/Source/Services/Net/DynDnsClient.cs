@@ -133,9 +133,6 @@ namespace BrileRex.Net
             }
             #endregion
             #region Construct Handshake
-            _LastUpdated = DateTime.Now;
-            _LastUpdatedIP = NewIP;
-
             //Construct Url
             string ConstructedUrl = _ServiceUrl;
             if (ConstructedUrl.IndexOf('?') == -1)
@@ -198,7 +195,7 @@ namespace BrileRex.Net
                     _LastUpdated = DateTime.Now; _LastUpdatedIP = NewIP; 
                     return DynDnsStatusCode.Good;
                 case "nochg":
-                    _LastUpdated = DateTime.Now; 
+                    _LastUpdated = DateTime.Now; _LastUpdatedIP = NewIP; 
                     return DynDnsStatusCode.NoChg;
                 case "notfqdn":
                     _Locked = true; return DynDnsStatusCode.NotFQDN;

@@ -48,7 +48,7 @@ namespace BrileRex.Net
         #region Events
         #region DownloadCompleted
         /// <summary>
-        /// Event thats raised when download of YouTube page is completed
+        /// Event thats raised when download of YouTube page is completed, or has failed (Error)
         /// </summary>
         public event System.ComponentModel.AsyncCompletedEventHandler DownloadCompleted;
         #endregion
@@ -126,9 +126,8 @@ namespace BrileRex.Net
             {
                 if (_GetHighQuality)
                 {
-                    throw new WebException("Failed to get high quality version of movie, try getting it as standard quality instead.", e.Error);
+                    e = new System.ComponentModel.AsyncCompletedEventArgs(new WebException("Failed to get high quality version of movie, try getting it as standard quality instead.", e.Error), e.Cancelled, e.UserState);
                 }
-                throw e.Error;
             } 
             if (this.DownloadCompleted != null)
             {

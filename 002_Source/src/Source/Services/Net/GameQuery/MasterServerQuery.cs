@@ -20,10 +20,12 @@ namespace BrileRex.Net.GameQuery
         public SourceMasterQuery()
         {
             ServerLimit = 500;//Valve havde 1500 som default... (23/1-2006)
+            _client.Client.ReceiveTimeout = 5000;
         }
 
         public void Refresh()
         {
+            if (this._nextSet == "0.0.0.0:0") { this.ServerCount = 0; }
             byte[] buffeFirst = { 0x31, (byte)this.Region };
             byte[] buffeSecond = Encoding.UTF8.GetBytes(this._nextSet + "\0" + this.Filter + "\0");
             byte[] buffer = new byte[buffeFirst.Length + buffeSecond.Length];
@@ -45,7 +47,7 @@ namespace BrileRex.Net.GameQuery
                 byte ip1 = stream.ReadByte();
                 byte ip2 = stream.ReadByte();
                 byte ip3 = stream.ReadByte();
-                ushort port = stream.ReadUShort();
+                ushort port = (ushort)IPAddress.NetworkToHostOrder((short)stream.ReadUShort());
 
                 lastServerIP = ip0.ToString() + "." + ip1.ToString() + "." + ip2.ToString() + "." + ip3.ToString() + ":" + port.ToString();
                 if (lastServerIP == "0.0.0.0:0") { return; }
@@ -53,7 +55,7 @@ namespace BrileRex.Net.GameQuery
                 if (this.MasterServerReply != null) { this.MasterServerReply(this, new MasterServerReplyEventArgs(ip0.ToString() + "." + ip1.ToString() + "." + ip2.ToString() + "." + ip3.ToString(),port)); }
                 if (this.ServerCount >= this.ServerLimit) { return; }
             }
-            if (lastServerIP != "0.0.0.0:0") { this._nextSet = lastServerIP; this.Refresh(); }
+            if (lastServerIP != "0.0.0.0:0") { this._nextSet = lastServerIP; try { this.Refresh(); } finally { this._nextSet = "0.0.0.0:0"; } }
         }
     }
 

@@ -290,7 +290,7 @@ namespace BrileRex.Net.GameQuery
 
             if (type == A2S_RULES)
             {
-                stream.ReadLong();//-1
+                if (stream.ReadLong() != -1) { stream.Position = 0; }//-1, kept by split packets only
                 char header = stream.ReadChar();
 
                 if (header == 'E')
