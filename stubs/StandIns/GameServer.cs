@@ -1,7 +1,7 @@
 // Stand-in Source game server (stubs/StandIns), UDP on 127.0.0.1, its values from the data file: answers
 // A2S_INFO, the challenge request, A2S_PLAYER and A2S_RULES (only with the challenge it gave that caller;
-// the rules in split packets when they don't fit in one of its packet size) and A2A_PING, in the layout that
-// SourceQuery reads.
+// the rules in split packets when they don't fit in one packet of its size) and A2A_PING, in the layout
+// that SourceQuery reads.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
