@@ -56,23 +56,23 @@ namespace BrileRex.Console {
 			}
 		}
 		public void Render() {
-			int num = (int)((double)this._Value / (double)this._MaxValue * 100.0);
-			if(num < 0) {
-				num = 0;
+			int percent = (int)((double)this._Value / this._MaxValue * 100.0);
+			if(percent < 0) {
+				percent = 0;
 			}
 			int cursorTop = System.Console.CursorTop;
 			int cursorLeft = System.Console.CursorLeft;
 			System.Console.SetCursorPosition(0, this._Top);
 			System.Console.Write(this._Text + " [");
-			int num2 = this._Width - this._Text.Length - 2 - 2 - 4;
-			for(int i = 0; i < num2; i++) {
-				if((double)i / (double)num2 < (double)this._Value / (double)this._MaxValue) {
+			int size = this._Width - this._Text.Length - 2 - 2 - 4;
+			for(int i = 0; i < size; i++) {
+				if((double)i / size < (double)this._Value / this._MaxValue) {
 					System.Console.Write(this._FillChar);
 				} else {
 					System.Console.Write(' ');
 				}
 			}
-			System.Console.Write("] " + num.ToString().PadLeft(3, ' ') + "%");
+			System.Console.Write("] " + percent.ToString().PadLeft(3, ' ') + "%");
 			System.Console.SetCursorPosition(cursorLeft, cursorTop);
 		}
 	}
