@@ -67,11 +67,11 @@ namespace BrileRex.Net
         {
             // Get YouTube movie page
             WebClient WC = new WebClient();
-            string REsult = string.Empty;
+            string Result = string.Empty;
             string Uri = _YouTubeUri.Replace("&fmt=18", ""); //Remvoe HQ reference if it's there
             try
             {
-                REsult = WC.DownloadString(Uri);
+                Result = WC.DownloadString(Uri);
             }
             catch (Exception e)
             {
@@ -79,7 +79,7 @@ namespace BrileRex.Net
             }
 
             //Match VideoID,t
-            Match m = SourceRegex.Match(REsult);
+            Match m = SourceRegex.Match(Result);
             if (!m.Success)
             {
                 throw new WebException("Failed to get VideoID and TrackingID from " + _YouTubeUri);
@@ -87,7 +87,7 @@ namespace BrileRex.Net
             string VideoId = m.Groups["VideoId"].Value;
             string TrackingId = m.Groups["TrackingId"].Value;
             //Match Title
-            m = TitleRegex.Match(REsult);
+            m = TitleRegex.Match(Result);
             if (!m.Success)
             {
                 throw new WebException("Failed to get Title from " + _YouTubeUri);

@@ -39,7 +39,7 @@ namespace BrileRex.Net.GameQuery
         List<Rule> _rules = new List<Rule>();
 
         private EndPoint _server = null;
-        private Socket _client2 = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+        private Socket _client = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
         private byte[] _challenge = new byte[4];
         private byte[][] _packets;
 
@@ -78,15 +78,15 @@ namespace BrileRex.Net.GameQuery
             _packets = null;
             this._server = server;
 
-            this._client2.ReceiveTimeout = 500;
+            this._client.ReceiveTimeout = 500;
 
             if (type == A2S_PLAYER || type == A2S_RULES)
             {
-                this._client2.SendTo(ApplyChallenge(type), this._server);
+                this._client.SendTo(ApplyChallenge(type), this._server);
             }
             else
             {
-                this._client2.SendTo(type, this._server);
+                this._client.SendTo(type, this._server);
             }
 
             _queryStart = Environment.TickCount;
@@ -99,7 +99,7 @@ namespace BrileRex.Net.GameQuery
 
                 try
                 {
-                    int length = this._client2.ReceiveFrom(temp, ref this._server);
+                    int length = this._client.ReceiveFrom(temp, ref this._server);
                     byte[] data = new byte[length];
 
                     Array.Copy(temp, data, length);
@@ -124,7 +124,7 @@ namespace BrileRex.Net.GameQuery
 
                         if (_packets == null)
                         {
-                            _packets = new byte[(int)totalPackets][];
+                            _packets = new byte[totalPackets][];
                         }
 
                         if (number >= _packets.Length)
