@@ -12,8 +12,7 @@ namespace BrileRex.Net
 
         public Image FetchIconAsImage(Uri Site)
         {
-            Image icon = FetchIcon(Site);
-            return icon;
+            return FetchIcon(Site);
         }
 
         public Bitmap FetchIcon(Uri Site)
